@@ -27,9 +27,8 @@ namespace AddInCustomAction
 		    const string xmlNamespace = "http://schemas.microsoft.com/AutomationExtensibility";
 		    // custom parameters passed into the custom action
 		    string addinDir = Context.Parameters["addinDir"];
-		    // The setup must pass the value under exactly this key, or targetDir is null and
-		    // Path.Combine throws.
-		    string targetDir = Context.Parameters["targerDir"];
+		    // The setup passes the install folder under the key targetDir.
+		    string targetDir = Context.Parameters["targetDir"];
 		    string allUsers = Context.Parameters["allUsers"];
 		    // Only the exact value "1" selects the shared all-users folder; anything else,
 		    // including a missing parameter, keeps addinDir. Rollback and Uninstall repeat this

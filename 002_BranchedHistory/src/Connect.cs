@@ -24,6 +24,33 @@ namespace BranchedHistory
 		{		
 		}
 
+		/// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
+		/// <param term='application'>Root object of the host application.</param>
+		/// <param term='connectMode'>Describes how the Add-in is being loaded.</param>
+		/// <param term='addInInst'>Object representing this Add-in.</param>
+		/// <param term='custom'>Array of parameters that are host application specific.</param>
+		/// <seealso class='IDTExtensibility2' />
+		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref System.Array custom)
+		{
+			envDTE_ = (DTE2)application;
+			addIn_ = (AddIn)addInInst;
+			if(connectMode == ext_ConnectMode.ext_cm_UISetup)
+			{
+				object[] contextGUIDS = new object[] { };
+				Commands2 commands = (Commands2)envDTE_.Commands;
+				try
+				{
+					// The command shows the custom bitmap 1 of BranchedHistory.resx, not an Office icon.
+					commands.AddNamedCommand2(addIn_, "BranchedHistory", "Branch History", "Shows the history of the item across all its branches", false, 1, ref contextGUIDS,
+						(int)vsCommandStatus.vsCommandStatusSupported+(int)vsCommandStatus.vsCommandStatusEnabled, (int)vsCommandStyle.vsCommandStylePictAndText, vsCommandControlType.vsCommandControlTypeButton);
+				}
+				catch(System.ArgumentException)
+				{
+					// The command already exists from an earlier setup, so it is kept as it is.
+				}
+			}
+		}
+
 		/// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
 		/// <param term='disconnectMode'>Describes how the Add-in is being unloaded.</param>
 		/// <param term='custom'>Array of parameters that are host application specific.</param>
@@ -124,6 +151,7 @@ namespace BranchedHistory
 						// gathered history is not shown.
 						if(window_ != null && historyControl_ != null)
 						{							
+									historyControl_.Workspace = explorer.Workspace;
 									historyControl_.DisplayHistory(historyList);
 									window_.Caption = "Branch History - " + 
 										(explorer.SelectedItems[0].LocalPath != null ? explorer.SelectedItems[0].LocalPath : explorer.SelectedItems[0].SourceServerPath);
