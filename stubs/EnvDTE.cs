@@ -51,21 +51,14 @@ namespace EnvDTE
 		}
 	}
 
-	/// <summary>A named command and the add-in that answers it.</summary>
+	/// <summary>A command, answered by the add-in that registered it.</summary>
 	public class Command
 	{
-		private string m_name;
 		private AddIn m_addIn;
 
-		internal Command(string name, AddIn addIn)
+		internal Command(AddIn addIn)
 		{
-			m_name = name;
 			m_addIn = addIn;
-		}
-
-		public string Name
-		{
-			get{ return m_name; }
 		}
 
 		internal AddIn AddIn

@@ -98,7 +98,7 @@ namespace EnvDTE80
 			{
 				throw new ArgumentException("Command \"" + fullName + "\" already exists.");
 			}
-			Command command = new Command(fullName, addInInstance);
+			Command command = new Command(addInInstance);
 			m_commands.Add(fullName, command);
 			return command;
 		}
