@@ -31,6 +31,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 				string keyword = line.Split(' ')[0];
 				string[] fields;
 				Item item = null;
+				ChangeType changeType = ChangeType.None;
 				switch (keyword)
 				{
 					case "changeset":
@@ -42,18 +43,18 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 					case "edit":
 						fields = line.Split(new char[] { ' ' }, 3);
 						item = new Item(fields[1], changeset.ChangesetId, 0, fields[2].Replace("\\n", Environment.NewLine));
-						changeset.m_changes.Add(new Change(keyword == "add" ? ChangeType.Add : ChangeType.Edit, item));
+						changeType = keyword == "add" ? ChangeType.Add : ChangeType.Edit;
 						break;
 					case "delete":
 						fields = line.Split(new char[] { ' ' }, 2);
 						item = new Item(fields[1], changeset.ChangesetId, changeset.ChangesetId, latest[fields[1]].Text);
-						changeset.m_changes.Add(new Change(ChangeType.Delete, item));
+						changeType = ChangeType.Delete;
 						break;
 					case "branch":
 						fields = line.Split(new char[] { ' ' }, 3);
 						m_branchSources[fields[1]] = latest[fields[2]];
 						item = new Item(fields[1], changeset.ChangesetId, 0, latest[fields[2]].Text);
-						changeset.m_changes.Add(new Change(ChangeType.Branch, item));
+						changeType = ChangeType.Branch;
 						break;
 					case "label":
 						fields = line.Split(new char[] { ' ' }, 5);
@@ -68,6 +69,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 				}
 				if (item != null)
 				{
+					changeset.m_changes.Add(new Change(changeType, item));
 					latest[item.ServerItem] = item;
 				}
 			}
