@@ -52,8 +52,13 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 						break;
 					case "branch":
 						fields = line.Split(new char[] { ' ' }, 3);
-						m_branchSources[fields[1]] = latest[fields[2]];
-						item = new Item(fields[1], changeset.ChangesetId, 0, latest[fields[2]].Text);
+						// A source that the file never added was destroyed: the branch keeps no source.
+						Item source;
+						if (latest.TryGetValue(fields[2], out source))
+						{
+							m_branchSources[fields[1]] = source;
+						}
+						item = new Item(fields[1], changeset.ChangesetId, 0, source != null ? source.Text : "");
 						changeType = ChangeType.Branch;
 						break;
 					case "label":
@@ -138,7 +143,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 			{
 				foreach (Change change in changeset.m_changes)
 				{
-					if (change.ChangeType == ChangeType.Branch && m_branchSources[change.Item.ServerItem].ServerItem == path)
+					if (change.ChangeType == ChangeType.Branch && m_branchSources.ContainsKey(change.Item.ServerItem) && m_branchSources[change.Item.ServerItem].ServerItem == path)
 					{
 						BranchHistoryTreeItem child = new BranchHistoryTreeItem(new BranchRelative(change.Item, m_branchSources[change.Item.ServerItem]));
 						node.m_children.Add(child);

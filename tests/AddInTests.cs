@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using EnvDTE;
 using EnvDTE80;
@@ -74,6 +75,25 @@ namespace Tests
 			AddIn addIn;
 			Connect(out addIn, "$/Proj/Dev/Hello.cs", "$/Proj/Main/Hello.cs").ExecuteCommand(CommandName, "");
 			Assert.Empty(Application.OpenForms);
+
+			// A branch whose source was destroyed ends the walk back to the root instead of repeating it.
+			string repository = Path.GetTempFileName();
+			File.WriteAllLines(repository, new string[] {
+				"changeset 3 carol 2026-01-02T10:00 Branch from a destroyed folder", "branch $/Proj/Old/Hello.cs $/Proj/Gone/Hello.cs",
+				"changeset 6 carol 2026-01-04T10:00 Branch Old to New", "branch $/Proj/New/Hello.cs $/Proj/Old/Hello.cs" });
+			List<string> rows = null;
+			Thread command = new Thread(delegate()
+			{
+				DTE2 host = Program.CreateHost(repository, WorkspaceFolder, new string[] { "$/Proj/New/Hello.cs" });
+				Program.LoadAddIn(host, Path.Combine(Bin, "BranchedHistory.AddIn"));
+				host.ExecuteCommand(CommandName, "");
+				rows = Rows((ListView)Application.OpenForms[0].Controls[0].Controls[0]);
+				Application.OpenForms[0].Dispose();
+			});
+			command.IsBackground = true;
+			command.Start();
+			Assert.True(command.Join(10000));
+			Assert.Equal(new string[] { "6 branch $/Proj/New/Hello.cs", "3 branch $/Proj/Old/Hello.cs" }, rows);
 
 			DTE2 dte = Connect(out addIn, "$/Proj/Feature/Hello.cs");
 			vsCommandStatus status = 0;

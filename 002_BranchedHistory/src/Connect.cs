@@ -127,7 +127,7 @@ namespace BranchedHistory
 						List<BaseListItem> historyList = new List<BaseListItem>();
 						string serverItem = explorer.SelectedItems[0].SourceServerPath;
 						// This walks back through branch sources and rewrites serverItem to the
-						// oldest source path found. It returns 0 when no branch change was seen.
+						// oldest source path found. It returns 0 when no branch source was found.
 						int changesetId = GetRootChangesetId(ref serverItem);
 						// A nonzero id means a branch origin was found, so history covers the root
 						// and every branch below it. Otherwise only the selected item's own
@@ -222,7 +222,7 @@ namespace BranchedHistory
 			Change change;
 			// Each pass reads the current item's history up to versionFrom. If any change in it is
 			// a branch, the walk moves to that branch's source. The loop ends on a pass with no
-			// branch change.
+			// branch change that has a source.
 			do
 			{
         		IEnumerable history = vcServer.QueryHistory(sourceItem, versionFrom, deletionId, 
@@ -237,7 +237,6 @@ namespace BranchedHistory
 						// where the walk goes next.
 						if((changesetChange.ChangeType & ChangeType.Branch) != 0)
 						{
-							change = changesetChange;
 							Item item = changesetChange.Item;
 							ItemSpec itemSpec = new ItemSpec(item.ServerItem, RecursionType.None, item.DeletionId);
 							ItemSpec[] itemSpecs = {itemSpec};
@@ -252,6 +251,7 @@ namespace BranchedHistory
 								Item fromItem =branchHistoryTreeItem.Relative.BranchFromItem;
 								if(fromItem != null)
 								{
+									change = changesetChange;
 									sourceItem = fromItem.ServerItem;
 									deletionId = fromItem.DeletionId;
 									changesetId = fromItem.ChangesetId;

@@ -255,8 +255,9 @@ namespace BranchedHistory
 
 				Difference.VisualDiffItems(VersionControlServer, item0, item1);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(this, ex.Message, "Branch History");
 			}
 		}
 
@@ -301,8 +302,9 @@ namespace BranchedHistory
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(this, ex.Message, "Branch History");
 			}
 		}
 
