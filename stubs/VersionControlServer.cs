@@ -143,9 +143,10 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 			{
 				foreach (Change change in changeset.m_changes)
 				{
-					if (change.ChangeType == ChangeType.Branch && m_branchSources.ContainsKey(change.Item.ServerItem) && m_branchSources[change.Item.ServerItem].ServerItem == path)
+					Item source;
+					if (change.ChangeType == ChangeType.Branch && m_branchSources.TryGetValue(change.Item.ServerItem, out source) && source.ServerItem == path)
 					{
-						BranchHistoryTreeItem child = new BranchHistoryTreeItem(new BranchRelative(change.Item, m_branchSources[change.Item.ServerItem]));
+						BranchHistoryTreeItem child = new BranchHistoryTreeItem(new BranchRelative(change.Item, source));
 						node.m_children.Add(child);
 						AddBranches(root, child, requestedPath);
 					}
