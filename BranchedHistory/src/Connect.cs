@@ -165,7 +165,7 @@ namespace BranchedHistory
 			}
 		}
 
-		private void QueryLabels(string serverItem, List<BaseListItem> historList)
+		private void QueryLabels(string serverItem, List<BaseListItem> historyList)
 		{
             VersionControlExt vce = envDTE_.GetObject("Microsoft.VisualStudio.TeamFoundation.VersionControl.VersionControlExt") as VersionControlExt;
             VersionControlExplorerExt explorer = vce.Explorer;
@@ -182,7 +182,7 @@ namespace BranchedHistory
 			foreach( VersionControlLabel  label in vclabelLs)
 			{
 				labelItem = new LabelItem(label);
-				historList.Add(labelItem);
+				historyList.Add(labelItem);
 				text += label.Name + label.LastModifiedDate.ToString("g") + Environment.NewLine;
 			}
 		}
@@ -268,7 +268,7 @@ namespace BranchedHistory
 			return changesetId;
 		}
 
-		private void GetBranchHistory(string serverItem, int changesetId, int deletionId, List<BaseListItem> historList)
+		private void GetBranchHistory(string serverItem, int changesetId, int deletionId, List<BaseListItem> historyList)
 		{
 			// Get the version control server
             VersionControlExt vce = envDTE_.GetObject("Microsoft.VisualStudio.TeamFoundation.VersionControl.VersionControlExt") as VersionControlExt;
@@ -277,7 +277,7 @@ namespace BranchedHistory
 			
 			// The root's own history is listed first, then each branch descendant follows in
 			// depth-first order.
-			QueryHistory(serverItem, changesetId, deletionId, historList);
+			QueryHistory(serverItem, changesetId, deletionId, historyList);
 
 			ItemSpec itemSpec = new ItemSpec(serverItem, RecursionType.None, deletionId);
 			ItemSpec[] itemSpecs = {itemSpec};
@@ -289,11 +289,11 @@ namespace BranchedHistory
 			// above.
 			foreach (BranchHistoryTreeItem branchHistoryTreeItem in branchHistoryTreeItems[0][0].Children )
 			{      
-				GetBranchHistory(branchHistoryTreeItem, historList);
+				GetBranchHistory(branchHistoryTreeItem, historyList);
 			}		
 		}
 
-		private void GetBranchHistory(BranchHistoryTreeItem historyTreeItem, List<BaseListItem> historList)
+		private void GetBranchHistory(BranchHistoryTreeItem historyTreeItem, List<BaseListItem> historyList)
 		{		
 			// Get the version control server
             VersionControlExt vce = envDTE_.GetObject("Microsoft.VisualStudio.TeamFoundation.VersionControl.VersionControlExt") as VersionControlExt;
@@ -305,15 +305,15 @@ namespace BranchedHistory
 				return;
 
 			QueryHistory(historyTreeItem.Relative.BranchToItem.ServerItem, historyTreeItem.Relative.BranchToItem.ChangesetId, 
-					historyTreeItem.Relative.BranchToItem.DeletionId, historList);
+					historyTreeItem.Relative.BranchToItem.DeletionId, historyList);
 
 			foreach (BranchHistoryTreeItem child in historyTreeItem.Children )
 			{      
-				GetBranchHistory(child, historList);
+				GetBranchHistory(child, historyList);
 			}
 		}
 
-		private void QueryHistory(string serverItem, int changesetId, int deletionId, List<BaseListItem> historList)
+		private void QueryHistory(string serverItem, int changesetId, int deletionId, List<BaseListItem> historyList)
 		{
 			// Get the version control server
             VersionControlExt vce = envDTE_.GetObject("Microsoft.VisualStudio.TeamFoundation.VersionControl.VersionControlExt") as VersionControlExt;
@@ -335,14 +335,14 @@ namespace BranchedHistory
 					// One list entry is made per change, so a changeset with several changes on
 					// this item yields several rows.
 					HistoryItem historyItem = new HistoryItem(changeset2, change);
-					historList.Add(historyItem);
+					historyList.Add(historyItem);
 				}
 			}
 		}
 
-		private void QueryHistory(VersionControlExplorerItem explorerItem, List<BaseListItem> historList)
+		private void QueryHistory(VersionControlExplorerItem explorerItem, List<BaseListItem> historyList)
 		{
-			QueryHistory(explorerItem.SourceServerPath, 0, 0, historList);
+			QueryHistory(explorerItem.SourceServerPath, 0, 0, historyList);
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace BranchedHistory
 
 		private ColumnSorter columnSorter_;
 		private DTE2 envDTE_;
-		private List<BaseListItem> historList_;
+		private List<BaseListItem> historyList_;
 		private VersionControlServer versionControlServer_;
 		private Workspace workspace_;
 
@@ -91,12 +91,12 @@ namespace BranchedHistory
 		/// Replaces the list contents with one row per history or label entry; entries of any other
 		/// type are skipped.
 		/// </summary>
-		public void DisplayHistory( List<BaseListItem> historList )
+		public void DisplayHistory( List<BaseListItem> historyList )
 		{
 			// Clear first so repeated calls replace the rows rather than append to them.
 			historyListView.Items.Clear();
-			historList_ = historList;
-			foreach ( BaseListItem baseHItem in historList_ )
+			historyList_ = historyList;
+			foreach ( BaseListItem baseHItem in historyList_ )
 			{
 				HistoryItem historyItem = baseHItem as HistoryItem;
 				if ( null != historyItem )
