@@ -94,7 +94,7 @@ namespace BranchedHistory
 				{
 					// The command is reported as supported and enabled whenever it is asked about,
 					// with no check of the current selection.
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
+					status = vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
 				}
 			}
 		}
@@ -171,19 +171,15 @@ namespace BranchedHistory
             VersionControlExplorerExt explorer = vce.Explorer;
             VersionControlServer vcServer = explorer.Workspace.VersionControlServer;
 
-			VersionControlLabel[] vclabelLs = null;
-
 			// Labels are matched by scope and item path, with items excluded from the returned
 			// labels.
-			vclabelLs = vcServer.QueryLabels(null, serverItem, null, false, serverItem, VersionSpec.Latest);
+			VersionControlLabel[] labels = vcServer.QueryLabels(null, serverItem, null, false, serverItem, VersionSpec.Latest);
 
-			string text = "Labels" + Environment.NewLine;
 			LabelItem labelItem;
-			foreach( VersionControlLabel  label in vclabelLs)
+			foreach( VersionControlLabel  label in labels)
 			{
 				labelItem = new LabelItem(label);
 				historyList.Add(labelItem);
-				text += label.Name + label.LastModifiedDate.ToString("g") + Environment.NewLine;
 			}
 		}
 
@@ -321,20 +317,18 @@ namespace BranchedHistory
             VersionControlServer vcServer = explorer.Workspace.VersionControlServer;
 
 			// A changeset id of 0 means latest.
-			VersionSpec changeset = changesetId == 0 ? (VersionSpec)VersionSpec.Latest : 
+			VersionSpec version = changesetId == 0 ? (VersionSpec)VersionSpec.Latest : 
 				new ChangesetVersionSpec(changesetId);
 
-			string sourceItem = serverItem;
-			int delId = deletionId;
-        	IEnumerable history = vcServer.QueryHistory(sourceItem, changeset, delId, 
+        	IEnumerable history = vcServer.QueryHistory(serverItem, version, deletionId, 
 				RecursionType.None, null, null, null, Int32.MaxValue, true, false, false);
-			foreach (Changeset changeset2 in history)
+			foreach (Changeset changeset in history)
 			{
-				foreach (Change change in changeset2.Changes)
+				foreach (Change change in changeset.Changes)
 				{
 					// One list entry is made per change, so a changeset with several changes on
 					// this item yields several rows.
-					HistoryItem historyItem = new HistoryItem(changeset2, change);
+					HistoryItem historyItem = new HistoryItem(changeset, change);
 					historyList.Add(historyItem);
 				}
 			}
