@@ -35,18 +35,18 @@ namespace BranchedHistory
 			switch(column_)
 			{
 				// Column 0 must hold integer text; Int32.Parse throws otherwise.
-				case 0:
+				case HistoryControl.ChangesetIdColumn:
 					int i1 = Int32.Parse(text1);
 					compareResult = i1.CompareTo(Int32.Parse(text2));
 					break;
-				case 3:
+				case HistoryControl.DateColumn:
 					// Column 3 is parsed as a date in the current culture.
 					compareResult = DateTime.Parse(text1).CompareTo(DateTime.Parse(text2));
 					break;
-				case 1:
-				case 2:
-				case 4:
-				case 5:
+				case HistoryControl.ChangeColumn:
+				case HistoryControl.UserColumn:
+				case HistoryControl.CommentColumn:
+				case HistoryControl.ServerItemColumn:
 					// This is a culture-sensitive string comparison. A column index outside 0–5
 					// leaves the result at 0.
 					compareResult = text1.CompareTo(text2);
@@ -56,8 +56,8 @@ namespace BranchedHistory
 			// Ties are broken by column 0's number, which gives the sort a stable order.
 			if(compareResult == 0)
 			{
-				string index1 = (x as ListViewItem).SubItems[0].Text;
-				string index2 = (y as ListViewItem).SubItems[0].Text;
+				string index1 = (x as ListViewItem).SubItems[HistoryControl.ChangesetIdColumn].Text;
+				string index2 = (y as ListViewItem).SubItems[HistoryControl.ChangesetIdColumn].Text;
 				compareResult = Int32.Parse(index1).CompareTo(Int32.Parse(index2));
 			}
 
