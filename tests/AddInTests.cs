@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-	// J3 to J8: the add-in loaded by the example host on the sample repository, used through its window.
+	// The add-in loaded by the example host on the sample repository, used through its window.
 	public class AddInTests : IDisposable
 	{
 		private const string CommandName = "BranchedHistory.Connect.BranchedHistory";

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-	// J1 and J2: the custom action run by the example, as the Windows Installer runs it.
+	// Install, Uninstall and Rollback: the custom action run by the example, as the Windows Installer runs it.
 	public class InstallTests
 	{
 		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "AddInTests" + Guid.NewGuid().ToString("N"));
