@@ -120,9 +120,10 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 			for (int i = 0; i < itemSpecs.Length; i++)
 			{
 				string rootPath = itemSpecs[i].Item;
-				while (m_branchSources.ContainsKey(rootPath))
+				Item source;
+				while (m_branchSources.TryGetValue(rootPath, out source))
 				{
-					rootPath = m_branchSources[rootPath].ServerItem;
+					rootPath = source.ServerItem;
 				}
 				BranchHistoryTreeItem root = new BranchHistoryTreeItem(new BranchRelative(GetItem(rootPath, 0), null));
 				AddBranches(root, root, itemSpecs[i].Item);
